@@ -1,0 +1,8 @@
+namespace WeltaVan.Logic.Enums
+{
+	public enum ContentType
+	{
+		Html = 1,
+		Text = 2,
+	}
+}

@@ -1,0 +1,7 @@
+namespace WeltaVan.Logic.Interfaces
+{
+    public interface IEmailNotifier
+    {
+        void Notify(int version, bool success);
+    }
+}

@@ -1,0 +1,8 @@
+namespace WeltaVan.Logic.Interfaces
+{
+    public interface IValidator
+    {
+        string AvailableTerminalsUrl { get; }
+        bool Validate();
+    }
+}

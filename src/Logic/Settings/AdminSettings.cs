@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace WeltaVan.Logic.Settings
 {
@@ -30,6 +31,8 @@ namespace WeltaVan.Logic.Settings
 
         public int CurrentVersion { get; set; }
 
+		// Set from the Admin settings password box, which stores its hash.
+		[Browsable(false)]
 		public string Password { get; set; }
 
         public int DaysOutOfNotification { get; set; }

@@ -117,6 +117,8 @@ namespace WeltaVan
 
 		protected override void Dispose(bool disposing)
 		{
+			// A closed form must not be refreshed by later installs.
+			Program.History.Refreshed -= History_Refreshed;
 			if (disposing && (components != null))
 			{
 				components.Dispose();

@@ -26,6 +26,9 @@ namespace WeltaVan
             InitializeComponent();
             InitializeTrayMenu();
             InitializeTrayIcon();
+            // Popups are marshalled to this form's thread, which needs its window before the
+            // first one comes.
+            CreateHandle();
             // The notifier passes its payload as sender: an Update for a new version, a string for
             // a plain message.
             Program.PopupNotifier.Popup += Notifier_Popup;
@@ -39,13 +42,15 @@ namespace WeltaVan
             trayMenu.MenuItems.Add(
                 new MenuItem("Settings", new[]
                 {
-                    new MenuItem("Admin settings", OnAdminSettings)
+                    new MenuItem("Admin settings", OnAdminSettings),
+                    new MenuItem("Setup settings", OnSetupSettings)
                 })
             );
             trayMenu.MenuItems.Add(
                 new MenuItem("Information", new[]
                 {
-                    new MenuItem("About latest update", OnAboutLatestUpdate)
+                    new MenuItem("About latest update", OnAboutLatestUpdate),
+                    new MenuItem("Version history", OnVersionHistory)
                 })
             );
             trayMenu.MenuItems.Add("Downloaded updates", OnDownloadUpdates);
@@ -56,7 +61,8 @@ namespace WeltaVan
         #region TrayIcon
         private void InitializeTrayIcon()
         {
-            trayIcon = new NotifyIcon();
+            // In components, so that it is disposed with the form.
+            trayIcon = new NotifyIcon(components);
             trayIcon.Text = AppSettings.Default.ApplicationName;
             // The icon comes from the executable itself. If none is found, the tray icon and its
             // menu are never made visible.
@@ -76,6 +82,13 @@ namespace WeltaVan
         /// </summary>
         private void Notifier_Popup(object sender, EventArgs e)
         {
+            // Popup is raised on a timer or checker thread; the balloon is made on the UI thread.
+            if (InvokeRequired)
+            {
+                Invoke(new EventHandler(Notifier_Popup), sender, e);
+                return;
+            }
+
             var update = sender as Update;
             if (update != null)
             {
@@ -115,6 +128,8 @@ namespace WeltaVan
 
         private void PopupUpdate(Update update)
         {
+            // Detached first, so that however many balloons show, one click asks once.
+            trayIcon.BalloonTipClicked -= trayIcon_BalloonTipClicked;
             trayIcon.BalloonTipClicked += trayIcon_BalloonTipClicked;
             // The template receives the version as argument {0}.
             trayIcon.BalloonTipText = string.Format(AppSettings.Default.PopupTextTemplate, update.Version);
@@ -139,6 +154,9 @@ namespace WeltaVan
         #region TrayMenu actions
         public void OnExit(object sender, EventArgs e)
         {
+            // Hidden while the message loop still runs, so that an open balloon closes with it;
+            // under Mono a balloon left open keeps the process from ending.
+            trayIcon.Visible = false;
             Close();
         }
 
@@ -230,6 +248,7 @@ namespace WeltaVan
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             this.SuspendLayout();
             // 
             // MainTray
@@ -238,6 +257,7 @@ namespace WeltaVan
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(284, 262);
             this.Name = "MainTray";
+            this.ShowInTaskbar = false;
             this.Text = "MainTray";
             this.ResumeLayout(false);
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
+using WeltaVan.Logic.Helpers;
 using WeltaVan.Logic.Objects;
 using WeltaVan.Properties;
 
@@ -69,7 +70,7 @@ namespace WeltaVan
 			if (update != null)
 			{
 				var path = Program.Executor.GetUpdatePath(update);
-				Process.Start(path);
+				PathHelper.Open(path);
 			}
 		}
 

@@ -214,7 +214,7 @@ namespace WeltaVan
                 {
                     // Opens the url with its registered handler; any failure is shown rather than
                     // thrown.
-                    Process.Start(url);
+                    PathHelper.Open(url);
                 }
                 catch (Exception ex)
                 {

@@ -104,8 +104,9 @@ namespace WeltaVan.Logic
 
 		public void Start()
 		{
-			Check();
+			// Started first, so that a first check that throws (the list unreachable) is retried.
 			_timer.Start();
+			Check();
 		}
 
 		public void Check()

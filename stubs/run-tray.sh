@@ -12,6 +12,9 @@ for v in 101 102; do (cd "$here/feed/$v" && /usr/bin/python3 -m zipfile -c "$fee
 /usr/bin/python3 -m http.server 8000 --bind 127.0.0.1 --directory "$feed" >/dev/null 2>&1 &
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:8025 &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+for port in 8000 8025; do
+  until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
+done
 mkdir -p "$out/app"
 cp "$here/app/update.sh" "$out/app/"
 chmod +x "$out/app/update.sh"

@@ -40,10 +40,11 @@ namespace WeltaVan
 		private void FillData()
 		{
 			// Controls may only be touched on the thread that created them, so a call from another
-			// thread re-enters through Invoke and returns.
+			// thread re-enters through BeginInvoke and returns. It must not wait: the UI thread may
+			// be waiting in an install for the handler that raised Refreshed.
 			if (InvokeRequired)
 			{
-				Invoke(new MethodInvoker(FillData));
+				BeginInvoke(new MethodInvoker(FillData));
 				return;
 			}
 

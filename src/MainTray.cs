@@ -82,10 +82,11 @@ namespace WeltaVan
         /// </summary>
         private void Notifier_Popup(object sender, EventArgs e)
         {
-            // Popup is raised on a timer or checker thread; the balloon is made on the UI thread.
+            // Popup is raised on a timer, checker or install thread; the balloon is made on the UI
+            // thread, without waiting, as in HistoryForm.FillData.
             if (InvokeRequired)
             {
-                Invoke(new EventHandler(Notifier_Popup), sender, e);
+                BeginInvoke(new EventHandler(Notifier_Popup), sender, e);
                 return;
             }
 

@@ -100,9 +100,9 @@ namespace WeltaVan
                         proc.Show();
                         // The form must contain controls named btnClose and txtProcess, otherwise
                         // indexing [0] throws.
-                        Button btn = Application.OpenForms["UpdateProcess"].Controls.Find("btnClose", true)[0] as Button;
+                        Button btn = proc.Controls.Find("btnClose", true)[0] as Button;
                         btn.Enabled = false;
-                        TextBox txtBox = Application.OpenForms["UpdateProcess"].Controls.Find("txtProcess", true)[0] as TextBox;
+                        TextBox txtBox = proc.Controls.Find("txtProcess", true)[0] as TextBox;
                         txtBox.Text = "Update processing, please wait.";
                         // No message loop runs on this path, so Refresh forces each text change to
                         // paint.
@@ -125,7 +125,7 @@ namespace WeltaVan
                     }
                     catch (Exception e)
                     {
-                        MessageBox.Show("Update failed", e.Message.ToString());
+                        MessageBox.Show(e.Message.ToString(), "Update failed");
                         // Rethrowing stops the loop, so versions after a failed one are not
                         // installed.
                         throw;

@@ -372,12 +372,14 @@ namespace WeltaVan.Logic
 			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 			try
 			{
-				var client = new WebClient();
-				client.DownloadFile(update.Url, filePath);
+				using (var client = new WebClient())
+				{
+					client.DownloadFile(update.Url, filePath);
+				}
 			}
 			catch (Exception e)
 			{
-				System.Windows.Forms.MessageBox.Show("Download failed", e.Message.ToString());
+				System.Windows.Forms.MessageBox.Show(e.Message.ToString(), "Download failed");
 				throw;
 			}
 			
@@ -433,7 +435,11 @@ namespace WeltaVan.Logic
 				Host = Program.AdminSettings.OutgoingEmailSettings.SmtpServer,
 				Port = Program.AdminSettings.OutgoingEmailSettings.Port
 			};
-			smtpClient.Send(mm);
+			using (mm)
+			using (smtpClient)
+			{
+				smtpClient.Send(mm);
+			}
 		}
 
 		#endregion
@@ -687,13 +693,15 @@ namespace WeltaVan.Logic
 	{
 		public Update GetLastUpdate()
 		{
-			var wc = new WebClient();
 			if (string.IsNullOrEmpty(UpdatesUrl))
 			{
 				return null;
 			}
 			string tmpFile = PathHelper.Temp();
-			wc.DownloadFile(UpdatesUrl, tmpFile);
+			using (var wc = new WebClient())
+			{
+				wc.DownloadFile(UpdatesUrl, tmpFile);
+			}
 			var updatesFilesContent = File.ReadAllLines(tmpFile);
 			File.Delete(tmpFile);
 			List<Update> updates = new List<Update>();
@@ -701,6 +709,10 @@ namespace WeltaVan.Logic
 			foreach (var updateFileContent in updatesFilesContent)
 			{
 				var updateInfo = updateFileContent.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+				if (updateInfo.Length < 2)
+				{
+					continue;
+				}
 				update = new Update { Version = int.Parse(updateInfo[0].Trim()), Url = updateInfo[1] };
 				updates.Add(update);
 			}

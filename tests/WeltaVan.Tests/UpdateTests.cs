@@ -44,7 +44,7 @@ namespace WeltaVan.Tests
 		{
 			var settings = NewFolder();
 			Downloaded(100);
-			File.WriteAllText(Path.Combine(Dir, "list.txt"), "101;" + Zip(101) + "\n102;" + Zip(102));
+			File.WriteAllText(Path.Combine(Dir, "list.txt"), "101;" + Zip(101) + "\n102;" + Zip(102) + "\nno version here\n\n");
 			settings.CheckForUpdatesPageUrl = new Uri(Path.Combine(Dir, "list.txt")).AbsoluteUri;
 			Program.AdminSettings = settings;
 			var raised = new List<int>();

@@ -516,14 +516,16 @@ namespace WeltaVan.Logic
 
 		public List<string> GetList()
 		{
-			var wc = new WebClient();
 			string url = Program.AdminSettings.AppsToKillUrl;
 			if (string.IsNullOrEmpty(url))
 			{
 				return null;
 			}
 			string tempFile = PathHelper.Temp();
-			wc.DownloadFile(url, tempFile);
+			using (var wc = new WebClient())
+			{
+				wc.DownloadFile(url, tempFile);
+			}
 			var list = File.ReadAllLines(tempFile).ToList();
 			File.Delete(tempFile);
 			return list;

@@ -31,7 +31,7 @@ namespace WeltaVan
 		}
 
 
-		private void Button1_Click(object sender, EventArgs e)
+		private void btnClose_Click(object sender, EventArgs e)
 		{
 			Application.ExitThread();
 		}
@@ -67,7 +67,7 @@ namespace WeltaVan
 			this.btnClose.TabIndex = 1;
 			this.btnClose.Text = "Close";
 			this.btnClose.UseVisualStyleBackColor = true;
-			this.btnClose.Click += new System.EventHandler(this.Button1_Click);
+			this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
 			// 
 			// UpdateProcess
 			// 

@@ -22,12 +22,12 @@ namespace WeltaVan.Logic.Objects
                 string dirName = Path.GetFileName(dir);
                 if (dirName != null)
                 {
-					int valTerm;
-					if (Int32.TryParse(dirName, out valTerm))
+					int version;
+					if (Int32.TryParse(dirName, out version))
                     {
 						list.Add(new Update
                         {
-                            Version = valTerm,
+                            Version = version,
                         });
 					}
                 }

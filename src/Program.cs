@@ -125,7 +125,7 @@ namespace WeltaVan
                     }
                     catch (Exception e)
                     {
-                        MessageBox.Show(e.Message.ToString(), "Update failed");
+                        MessageBox.Show(e.Message, "Update failed");
                         // Rethrowing stops the loop, so versions after a failed one are not
                         // installed.
                         throw;

@@ -379,7 +379,7 @@ namespace WeltaVan.Logic
 			}
 			catch (Exception e)
 			{
-				System.Windows.Forms.MessageBox.Show(e.Message.ToString(), "Download failed");
+				System.Windows.Forms.MessageBox.Show(e.Message, "Download failed");
 				throw;
 			}
 			
@@ -707,7 +707,6 @@ namespace WeltaVan.Logic
 			var updatesFilesContent = File.ReadAllLines(tmpFile);
 			File.Delete(tmpFile);
 			List<Update> updates = new List<Update>();
-			Update update;
 			foreach (var updateFileContent in updatesFilesContent)
 			{
 				var updateInfo = updateFileContent.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
@@ -715,8 +714,7 @@ namespace WeltaVan.Logic
 				{
 					continue;
 				}
-				update = new Update { Version = int.Parse(updateInfo[0].Trim()), Url = updateInfo[1] };
-				updates.Add(update);
+				updates.Add(new Update { Version = int.Parse(updateInfo[0].Trim()), Url = updateInfo[1] });
 			}
 			var latestLocalUpdate = Program.History.Updates.OrderByDescending(u => u.Version).FirstOrDefault();
 			if (latestLocalUpdate != null)
